@@ -1,0 +1,36 @@
+using Valnonia.Messaging.Core.Interfaces;
+using System;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+
+namespace Valnonia.Messaging.Services
+{
+    /// <summary>
+    /// Provides dispatcher mapping to the main UI dispatcher thread.
+    /// </summary>
+    public class DispatcherService : IDispatcherService
+    {
+        /// <summary>
+        /// All calls go through this one dispatcher, the UI thread's in the class summary.
+        /// </summary>
+        private readonly Dispatcher _dispatcher;
+
+        public DispatcherService(Dispatcher dispatcher)
+        {
+            _dispatcher = dispatcher;
+        }
+
+        public void Invoke(Action action)
+        {
+            // Blocks the caller until the action finishes on the dispatcher thread.
+            _dispatcher.Invoke(action);
+        }
+
+        public Task InvokeAsync(Func<Task> action)
+        {
+            // The returned Task finishes when the delegate returns its inner Task, not when that
+            // inner Task completes.
+            return _dispatcher.InvokeAsync(action).Task;
+        }
+    }
+}
