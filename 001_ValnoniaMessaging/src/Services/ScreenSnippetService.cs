@@ -73,9 +73,9 @@ public class ScreenSnippetService : Core.Interfaces.IScreenSnippetService
             {
                 // Hide only windows that are currently visible.
                 // This prevents restoring windows that were already hidden.
-                hiddenWindows = allWindows.Where(w => w.Visibility == Visibility.visible).ToList();
+                hiddenWindows = allWindows.Where(w => w.Visibility == Visibility.Visible).ToList();
                 foreach (var win in hiddenWindows)
-                    win.Visibility = Visibility.hidden;
+                    win.Visibility = Visibility.Hidden;
 
                 // This gives hidden windows time to leave the screen, so they do not appear in the
                 // capture.
@@ -122,17 +122,17 @@ public class ScreenSnippetService : Core.Interfaces.IScreenSnippetService
                     // This ensures the annotation window appears on top and doesn't get buried
                     if (hideApp)
                     {
-                        foreach (var win in hiddenWindows) win.Visibility = Visibility.visible;
+                        foreach (var win in hiddenWindows) win.Visibility = Visibility.Visible;
                     }
 
                     // Bring the owner window to the foreground and activate it.
                     if (ownerWindow != null)
                     {
                         // Restore the owner window if it was minimized.
-                        if (ownerWindow.WindowState == WindowState.minimized)
-                            ownerWindow.WindowState = (ownerWindow as Core.Interfaces.IMenuActionWindow)?.LastWindowState ?? WindowState.normal;
+                        if (ownerWindow.WindowState == WindowState.Minimized)
+                            ownerWindow.WindowState = (ownerWindow as Core.Interfaces.IMenuActionWindow)?.LastWindowState ?? WindowState.Normal;
 
-                        ownerWindow.Visibility = Visibility.visible;
+                        ownerWindow.Visibility = Visibility.Visible;
                         ownerWindow.Activate();
                     }
 
@@ -184,8 +184,8 @@ public class ScreenSnippetService : Core.Interfaces.IScreenSnippetService
                     {
                         // Only windows this call hid are made visible again. Windows that were
                         // hidden beforehand stay hidden.
-                        if (win.Visibility is not Visibility.visible)
-                            win.Visibility = Visibility.visible;
+                        if (win.Visibility is not Visibility.Visible)
+                            win.Visibility = Visibility.Visible;
                     }
                 }
             }

@@ -274,7 +274,7 @@ public class TroubleshootingService : ITroubleshootingService
 
         Logger.Information("No crash dumps found in any known location. Notifying the user.");
         this.messageBoxService.Show(
-            Resources.Strings.Troubleshooting_NoCrashDumps_Format,
+            string.Format(CultureInfo.CurrentCulture, Resources.Strings.Troubleshooting_NoCrashDumps_Format, this.crashDumpsDirectory),
             Resources.Strings.Common_Info_Title,
             MessageBoxButton.Ok,
             MessageBoxIcon.Information);

@@ -1,0 +1,8 @@
+namespace Valnonia.Messaging.Core.Interfaces
+{
+    public interface IClipboardService
+    {
+        string GetText();
+        void SetText(string text);
+    }
+}

@@ -1,0 +1,39 @@
+namespace Valnonia.Messaging.Core.Interfaces
+{
+    public interface INetworkErrorService
+    {
+        void Initialize(INetworkErrorView view, IMenuActionWebView navigator);
+        void RecordNavigationTarget(string? uri);
+        void ShowNetworkError(string? errorCode);
+        void HandleNavigationSucceeded();
+        void Retry();
+    }
+
+    /// <summary>
+    /// The overlay shown over the web view while the pod cannot be reached.
+    /// </summary>
+    public interface INetworkErrorView
+    {
+        void ShowError(string? errorCode);
+        void Hide();
+    }
+
+    public interface IPodReachabilityChecker
+    {
+        Task<bool> IsReachableAsync(string podUrl, CancellationToken cancellationToken = default);
+    }
+
+    /// <summary>
+    /// Follows the web view's navigations and new-window requests.
+    /// </summary>
+    public interface INavigationService
+    {
+    }
+
+    /// <summary>
+    /// Answers the web view's permission requests from the settings.
+    /// </summary>
+    public interface IPermissionRequestHandler
+    {
+    }
+}
