@@ -8,6 +8,7 @@ using Serilog;
 using Valnonia.Messaging.Core.Enums;
 using Valnonia.Messaging.Core.Interfaces;
 using Valnonia.Messaging.Interfaces;
+using ISnippetWindowFactory = Valnonia.Messaging.Interfaces.ISnippetWindowFactory;
 
 namespace Valnonia.Messaging.Services;
 

@@ -1,5 +1,6 @@
 using Valnonia.Messaging.Core.Interfaces;
 using Valnonia.Messaging.Interfaces;
+using ISnippetWindowFactory = Valnonia.Messaging.Interfaces.ISnippetWindowFactory;
 using Valnonia.Messaging.UI;
 using System.Drawing;
 

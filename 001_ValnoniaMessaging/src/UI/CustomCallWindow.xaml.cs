@@ -1,4 +1,3 @@
-using ABI.Windows.Storage.Streams;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Valnonia.Messaging.Core.Application.DTOs.Notification;
@@ -17,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Windows.Storage.Streams;
 using Visibility = System.Windows.Visibility;
 
 namespace Valnonia.Messaging.UI;
@@ -65,7 +63,7 @@ public partial class CustomCallWindow : Window, ICustomCallWindow
     private readonly ConcurrentDictionary<EventHandler, SizeChangedEventHandler> sizeChangedHandlers = new();
     private ICallNotificationViewModel callViewData;
 
-    public event EventHandler? SizeChanged
+    public new event EventHandler? SizeChanged
     {
         add
         {

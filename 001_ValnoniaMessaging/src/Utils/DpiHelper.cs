@@ -58,7 +58,7 @@ public static class DpiHelper
     /// Tells MonitorFromWindow to return the nearest monitor when the window is on none of them, so
     /// a handle always comes back.
     /// </summary>
-    private const int MONITOR_DEFAULTTONEAREST = 2;
+    internal const int MONITOR_DEFAULTTONEAREST = 2;
 
     /// <summary>
     /// Gets the DPI-aware work area for the specified window.
