@@ -8,6 +8,7 @@ namespace Valnonia.Messaging.Api;
 /// COM host for handling toast notifications.
 /// </summary>
 [ComVisible(true)]
+[ClassInterface(ClassInterfaceType.AutoDual)]
 public class NotificationHost
 {
     private readonly IToastNotificationsManagerService toastHandler;
