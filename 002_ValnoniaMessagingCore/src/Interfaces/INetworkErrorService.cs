@@ -28,6 +28,11 @@ namespace Valnonia.Messaging.Core.Interfaces
     /// </summary>
     public interface INavigationService
     {
+        /// <summary>
+        /// Takes the web view's navigation-starting and new-window events; the arguments are the
+        /// web view's own event types.
+        /// </summary>
+        void HandleWebViewEvent(object? sender, EventArgs e);
     }
 
     /// <summary>
@@ -35,5 +40,10 @@ namespace Valnonia.Messaging.Core.Interfaces
     /// </summary>
     public interface IPermissionRequestHandler
     {
+        /// <summary>
+        /// Takes the web view's permission-requested event; the arguments are the web view's own
+        /// event type.
+        /// </summary>
+        void HandlePermissionRequested(object? sender, EventArgs e);
     }
 }

@@ -19,6 +19,11 @@ namespace Valnonia.Messaging.Core.Interfaces
     public interface INotificationPositionService
     {
         /// <summary>
+        /// The work area of the display the notifications are set to appear on.
+        /// </summary>
+        Application.DTOs.Common.Rect GetWorkArea();
+
+        /// <summary>
         /// The Top of the next notification window stacked in the configured corner of the work area.
         /// </summary>
         double GetTop(Application.DTOs.Common.Rect workArea, double stackedHeight, double height);

@@ -18,7 +18,7 @@ namespace Valnonia.Messaging.Core.Interfaces
 
     public interface ITaskbarItemInfo
     {
-        object Overlay { get; set; }
+        object? Overlay { get; set; }
 
         object ProgressState { get; set; }
 

@@ -26,8 +26,8 @@ public class StartupOrchestrator : IStartupOrchestrator
         IAppSettingsService appSettingsService,
         IWindowFactory windowFactory,
         IPackageService packageService,
-        IPackagedSettingsService? packagedSettings,
-        IProtocolRegistrationService protocolRegistrationService)
+        IProtocolRegistrationService protocolRegistrationService,
+        IPackagedSettingsService? packagedSettings = null)
     {
         this.application = application;
         this.configurationProvider = configurationProvider;

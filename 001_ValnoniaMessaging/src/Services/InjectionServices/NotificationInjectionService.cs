@@ -71,5 +71,6 @@ public static class NotificationInjectionService
         // Transient means each resolution creates a new toast window, so no two toasts share one
         // window object.
         services.AddTransient<ICustomToastWindow, CustomToastWindow>();
+        services.AddSingleton<Valnonia.Messaging.Core.Api.WebMessageDispatcher>();
     }
 }

@@ -16,7 +16,7 @@ namespace Valnonia.Messaging.Services.InjectionServices {
         /// <summary>
         /// Registers all application services and builds the service provider.
         /// </summary>
-        public static void Configure(Valnonia.Messaging.Core.Interfaces.IAppHost appHost, IRegistryConfigurationService registryConfig, Valnonia.Messaging.Core.Interfaces.IPackageService packageService, Valnonia.Messaging.Core.Interfaces.IPackagedSettingsService packagedSettings, Valnonia.Messaging.Core.Interfaces.IAppSettingsService appSettings, Valnonia.Messaging.Interfaces.ILoggingService loggingService, CoreWebView2Environment webViewEnvironment) {
+        public static void Configure(Valnonia.Messaging.Core.Interfaces.IAppHost appHost, IRegistryConfigurationService registryConfig, Valnonia.Messaging.Core.Interfaces.IPackageService packageService, Valnonia.Messaging.Core.Interfaces.IPackagedSettingsService packagedSettings, Valnonia.Messaging.Core.Interfaces.IAppSettingsService appSettings, Valnonia.Messaging.Interfaces.ILoggingService loggingService, CoreWebView2Environment webViewEnvironment, Valnonia.Messaging.Core.Interfaces.IConfigurationProvider configurationProvider) {
             // Every service here is a singleton, and ServiceProvider is replaced on each call to
             // Configure, so it should run once at startup.
             var services = new ServiceCollection();
@@ -31,6 +31,7 @@ namespace Valnonia.Messaging.Services.InjectionServices {
                 services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IPackagedSettingsService>(packagedSettings);
             }
             services.AddSingleton(appSettings);
+            services.AddSingleton(configurationProvider);
             services.AddSingleton(loggingService);
             services.AddSingleton(webViewEnvironment);
             services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IFileSystemService, FileSystemService>();

@@ -30,6 +30,7 @@ public class SetPresenceStatusHandler : IApiHandler
             {
                 Converters = { new JsonStringEnumConverter(JsonNamingPolicy.SnakeCaseUpper) },
                 PropertyNameCaseInsensitive = true,
+                RespectRequiredConstructorParameters = true,
             };
             var presencePayload = JsonSerializer.Deserialize<PresenceStatusPayload>(payload, options);
 
