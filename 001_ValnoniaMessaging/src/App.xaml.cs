@@ -22,7 +22,8 @@ namespace Valnonia.Messaging;
 /// </summary>
 public partial class App : Application, IAppHost
 {
-    private static readonly ILogger Logger = Log.ForContext<App>();
+    // Read on each use: a logger taken before LoggingService sets Log.Logger stays silent.
+    private static ILogger Logger => Log.ForContext<App>();
 
     private SingleInstanceManager? singleInstanceManager;
     private IConfigurationProvider? configurationProvider;

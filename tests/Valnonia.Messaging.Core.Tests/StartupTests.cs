@@ -51,6 +51,7 @@ public class StartupTests
         Assert.Equal("https://acme.pod.example", settings.PodUrl);
         Assert.Equal("https://acme.pod.example", config.Values[(SettingSource.Hkcu, "PodUrl")]);
         Assert.Equal(0, host.Shutdowns);
+        Assert.Equal(1, registration.Registered);
     }
 
     [Fact]

@@ -17,7 +17,8 @@ public sealed class SingleInstanceManager : IDisposable
     private EventWaitHandle? activationEvent;
     private readonly string mutexName;
     private readonly string eventName;
-    private static readonly ILogger Logger = Log.ForContext<SingleInstanceManager>();
+    // Read on each use, since this class is built before LoggingService sets Log.Logger.
+    private static ILogger Logger => Log.ForContext<SingleInstanceManager>();
     private bool disposed;
 
     public SingleInstanceManager()

@@ -85,7 +85,15 @@ public class WebViewAdapter : IMenuActionWebView
             Logger.Warning("Navigation to {Url} skipped: the web view is not initialized.", url);
             return;
         }
-        this.webView.CoreWebView2.Navigate(url);
+        try
+        {
+            this.webView.CoreWebView2.Navigate(url);
+        }
+        catch (ArgumentException ex)
+        {
+            // A pod URL without a scheme is rejected by the web view; it is logged, not fatal.
+            Logger.Error(ex, "Navigation to {Url} failed: the URL is not valid.", url);
+        }
     }
 
     private void ExecCommand(string command) => _ = this.ExecuteScriptAsync($"document.execCommand('{command}')");

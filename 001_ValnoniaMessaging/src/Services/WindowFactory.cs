@@ -47,7 +47,6 @@ public class WindowFactory : IWindowFactory
             provider.GetRequiredService<CoreWebView2Environment>(),
             provider.GetRequiredService<IManaSSFBridge>(),
             this.appSettingsService,
-            provider.GetRequiredService<IFullscreenManager>(),
             provider.GetRequiredService<ITroubleshootingService>());
         window.Show();
         return window;

@@ -445,6 +445,10 @@ public partial class CustomCallWindow : Window, ICustomCallWindow
 
     public void UpdateFromViewModel(ICallNotificationViewModel viewModel)
     {
+        // The buttons and CloseToast act on the call now shown, not the one the window opened
+        // with.
+        this.sendCallNotificationCallback = viewModel.sendCallNotificationCallback;
+        ToastId = viewModel.Id.ToString();
         UpdateContent(viewModel);
     }
 

@@ -27,7 +27,6 @@ public partial class PopoutWindow : Window, IWebViewFocusable
         CoreWebView2Environment environment,
         IManaSSFBridge bridge,
         IAppSettingsService appSettingsService,
-        IFullscreenManager fullscreenManager,
         ITroubleshootingService troubleshootingService)
     {
         InitializeComponent();
@@ -39,7 +38,7 @@ public partial class PopoutWindow : Window, IWebViewFocusable
         this.appSettingsService = appSettingsService;
         Tag = name;
 
-        new ShortcutService(this, new WebViewAdapter(webView), fullscreenManager, troubleshootingService,
+        new ShortcutService(this, new WebViewAdapter(webView), new FullscreenManager(this, this), troubleshootingService,
             appSettingsService: appSettingsService, isMainWindow: false).InitializeShortcuts();
 
         Loaded += OnLoaded;

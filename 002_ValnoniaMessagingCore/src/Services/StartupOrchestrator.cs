@@ -65,7 +65,7 @@ public class StartupOrchestrator : IStartupOrchestrator
             if (isDefaultOrMissingUrl || string.IsNullOrEmpty(appSettingsService.PodUrl) || appSettingsService.PodUrl.Contains("<tenant>"))
             {
                 Logger.Information("StartupOrchestrator: Decision - Show configuration window.");
-                return HandleFirstRunConfiguration();
+                if (!HandleFirstRunConfiguration()) return false;
             }
         }
 
