@@ -139,6 +139,16 @@ public partial class MainWindow : Window, IMenuActionWindow, IWebViewFocusable, 
         var webMessageService = Provider.GetRequiredService<IWebMessageService>();
         var bridge = Provider.GetRequiredService<IManaSSFBridge>();
         core.AddHostObjectToScript("ManaSSFBridge", bridge);
+        // A link cached before the page was ready (or before a reload) reaches the page once the
+        // client announces itself.
+        var protocolHandlerService = Provider.GetRequiredService<IProtocolHandlerService>();
+        ((Valnonia.Messaging.Api.ManaSSFBridge)bridge).ClientReadyChanged += (s, ready) =>
+        {
+            if (ready)
+            {
+                protocolHandlerService.NotifyBridgeAvailable(bridge);
+            }
+        };
         core.AddHostObjectToScript("NotificationHost", new Valnonia.Messaging.Api.NotificationHost(
             Provider.GetRequiredService<IToastNotificationsManagerService>(), webMessageService));
 
@@ -158,6 +168,7 @@ public partial class MainWindow : Window, IMenuActionWindow, IWebViewFocusable, 
             await dispatcher.DispatchAsync(message, webMessageService);
         };
 
+        core.Settings.AreDevToolsEnabled = this.appSettings.IsDevToolsEnabled;
         core.ContextMenuRequested += (s, e) =>
             ContextMenuHelper.HandleContextMenuRequested(this.webView, e, this.appSettings.IsDevToolsEnabled, MenuActions.NavigateToPodUrl);
         var certificateValidation = new CertificateValidationService(this.appSettings.CertificateWhitelist);
@@ -176,6 +187,7 @@ public partial class MainWindow : Window, IMenuActionWindow, IWebViewFocusable, 
             }
         };
         core.NewWindowRequested += navigationService.HandleWebViewEvent;
+        core.ContentLoading += navigationService.HandleWebViewEvent;
         core.NavigationCompleted += (s, e) =>
         {
             if (e.IsSuccess)
@@ -183,8 +195,11 @@ public partial class MainWindow : Window, IMenuActionWindow, IWebViewFocusable, 
                 this.networkErrorService.HandleNavigationSucceeded();
                 bridge.IsInitialLoadComplete = true;
             }
-            // A cancelled navigation (blocked, or replaced by a newer one) is not a network error.
-            else if (e.WebErrorStatus != CoreWebView2WebErrorStatus.OperationCanceled)
+            // A cancelled navigation (blocked, or replaced by a newer one), a download (aborted,
+            // the page stays) and an HTTP error page (the pod answered) are not network errors.
+            else if (e.WebErrorStatus != CoreWebView2WebErrorStatus.OperationCanceled
+                && e.WebErrorStatus != CoreWebView2WebErrorStatus.ConnectionAborted
+                && e.HttpStatusCode <= 0)
             {
                 this.networkErrorService.ShowNetworkError(e.WebErrorStatus.ToString());
             }
@@ -226,7 +241,7 @@ public partial class MainWindow : Window, IMenuActionWindow, IWebViewFocusable, 
         if (this.appSettings.MinimizeOnClose)
         {
             e.Cancel = true;
-            this.Hide();
+            this.WindowState = System.Windows.WindowState.Minimized;
         }
         base.OnClosing(e);
     }

@@ -60,6 +60,9 @@ public class NavigationService : INavigationService
             case CoreWebView2NewWindowRequestedEventArgs newWindow:
                 this.OnNewWindowRequested(newWindow);
                 break;
+            case CoreWebView2ContentLoadingEventArgs:
+                this.OnContentLoading();
+                break;
         }
     }
 
@@ -83,9 +86,15 @@ public class NavigationService : INavigationService
             this.ShowBlocked(uri.Host);
             return;
         }
+    }
 
-        // A main-frame navigation replaces the page, so whatever the ready client had set up
-        // (presence, badge, toasts, mini view) must wait for the new page to announce itself.
+    /// <summary>
+    /// A new document replaces the page, so whatever the ready client had set up (presence,
+    /// badge, toasts, mini view) must wait for the new page to announce itself. A navigation that
+    /// becomes a download loads no document and keeps the page.
+    /// </summary>
+    private void OnContentLoading()
+    {
         if (this.isClientReady())
         {
             this.ResetClientState();

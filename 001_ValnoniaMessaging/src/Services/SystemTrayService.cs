@@ -10,8 +10,8 @@ using Valnonia.Messaging.Enums;
 namespace Valnonia.Messaging.Services;
 
 /// <summary>
-/// Shows the tray icon with the app name and unread count as tooltip and a menu to show the app,
-/// set presence and quit. The checked presence item follows IPresenceService.PresenceChanged.
+/// Shows the tray icon with the app name as tooltip and a menu to show the app, set presence and
+/// quit. The checked presence item follows IPresenceService.PresenceChanged.
 /// </summary>
 public class SystemTrayService
 {
@@ -30,8 +30,7 @@ public class SystemTrayService
         IPresenceService presenceService,
         IBringToFrontService bringToFrontService,
         IAppHost appHost,
-        IDispatcherService dispatcherService,
-        IBadgeService badgeService)
+        IDispatcherService dispatcherService)
     {
         this.presenceService = presenceService;
         this.bringToFrontService = bringToFrontService;
@@ -57,9 +56,6 @@ public class SystemTrayService
 
         presenceService.PresenceChanged += OnPresenceChanged;
         OnPresenceChanged(presenceService.CurrentStatus);
-        // The unread count follows the app name in the tooltip.
-        badgeService.BadgeChanged += count => dispatcherService.Invoke(() =>
-            trayIcon.SetToolTip(count > 0 ? $"{Strings.App_Name} ({count})" : Strings.App_Name));
     }
 
     private void AddPresenceItem(ContextMenuStrip menu, PresenceCategory presence, string text)

@@ -47,7 +47,8 @@ public class WindowFactory : IWindowFactory
             provider.GetRequiredService<CoreWebView2Environment>(),
             provider.GetRequiredService<IManaSSFBridge>(),
             this.appSettingsService,
-            provider.GetRequiredService<ITroubleshootingService>());
+            provider.GetRequiredService<ITroubleshootingService>(),
+            provider.GetRequiredService<IPermissionRequestHandler>());
         window.Show();
         return window;
     }

@@ -20,6 +20,7 @@ public partial class PopoutWindow : Window, IWebViewFocusable
     private readonly CoreWebView2Environment environment;
     private readonly IManaSSFBridge bridge;
     private readonly IAppSettingsService appSettingsService;
+    private readonly IPermissionRequestHandler permissionRequestHandler;
 
     public PopoutWindow(
         string name,
@@ -27,7 +28,8 @@ public partial class PopoutWindow : Window, IWebViewFocusable
         CoreWebView2Environment environment,
         IManaSSFBridge bridge,
         IAppSettingsService appSettingsService,
-        ITroubleshootingService troubleshootingService)
+        ITroubleshootingService troubleshootingService,
+        IPermissionRequestHandler permissionRequestHandler)
     {
         InitializeComponent();
         ShortcutService.RegisterEarlyWindowCommands(this);
@@ -36,6 +38,7 @@ public partial class PopoutWindow : Window, IWebViewFocusable
         this.environment = environment;
         this.bridge = bridge;
         this.appSettingsService = appSettingsService;
+        this.permissionRequestHandler = permissionRequestHandler;
         Tag = name;
 
         new ShortcutService(this, new WebViewAdapter(webView), new FullscreenManager(this, this), troubleshootingService,
@@ -58,6 +61,8 @@ public partial class PopoutWindow : Window, IWebViewFocusable
         {
             // The shared environment keeps the main window's profile, so the session carries over.
             await webView.EnsureCoreWebView2Async(this.environment);
+            webView.CoreWebView2.Settings.AreDevToolsEnabled = this.appSettingsService.IsDevToolsEnabled;
+            webView.CoreWebView2.PermissionRequested += this.permissionRequestHandler.HandlePermissionRequested;
             webView.CoreWebView2.ContextMenuRequested += (s, args) =>
                 ContextMenuHelper.HandleContextMenuRequested(webView, args, this.appSettingsService.IsDevToolsEnabled, () => webView.CoreWebView2.Reload());
             webView.CoreWebView2.Navigate(this.url);

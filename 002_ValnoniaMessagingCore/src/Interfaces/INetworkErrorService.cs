@@ -29,8 +29,8 @@ namespace Valnonia.Messaging.Core.Interfaces
     public interface INavigationService
     {
         /// <summary>
-        /// Takes the web view's navigation-starting and new-window events; the arguments are the
-        /// web view's own event types.
+        /// Takes the web view's navigation-starting, new-window and content-loading events; the
+        /// arguments are the web view's own event types.
         /// </summary>
         void HandleWebViewEvent(object? sender, EventArgs e);
     }
