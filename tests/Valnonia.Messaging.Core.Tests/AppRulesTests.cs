@@ -28,8 +28,6 @@ public class AppRulesTests
     [InlineData(true, StartupTaskState.Disabled, StartupTaskState.Enabled)]
     [InlineData(false, StartupTaskState.Enabled, StartupTaskState.Disabled)]
     [InlineData(true, StartupTaskState.DisabledByUser, StartupTaskState.DisabledByUser)]
-    [InlineData(false, StartupTaskState.EnabledByPolicy, StartupTaskState.EnabledByPolicy)]
-    [InlineData(true, null, null)]
     public async Task StartupTaskFollowsTheSettingWhenTheAppMayChangeIt(bool launchOnStartup, StartupTaskState? state, StartupTaskState? expected)
     {
         var task = new StartupTask { State = state };

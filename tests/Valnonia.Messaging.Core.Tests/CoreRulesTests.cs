@@ -1,6 +1,8 @@
 using Valnonia.Messaging.Core.Application.DTOs.Common;
 using Valnonia.Messaging.Core.Application.DTOs.Settings;
 using Valnonia.Messaging.Core.Helpers;
+using Valnonia.Messaging.Core.Interfaces;
+using Valnonia.Messaging.Core.Services;
 using Valnonia.Messaging.Enums;
 
 namespace Valnonia.Messaging.Core.Tests;
@@ -42,6 +44,27 @@ public class CoreRulesTests
         Assert.Equal((ex, ey, ew, eh), Tuple(result));
     }
 
+    /// <summary>
+    /// Both displays report Index 0 (as after a reorder), so only their Ids tell a move to B.
+    /// </summary>
+    [Fact]
+    public void DisplaysAreToldApartByIdNotIndex()
+    {
+        var displays = Displays.Select(d => new DisplayModel { Id = d.Id, Index = 0, Bounds = d.Bounds, WorkArea = d.WorkArea }).ToArray();
+
+        var result = DisplayBoundsHelper.ConstrainBoundsToCurrentDisplay(new Rect(100, 100, 800, 600), new Rect(2000, 100, 800, 600), displays);
+
+        Assert.Equal((560d, 220d, 800d, 600d), Tuple(result));
+    }
+
+    [Fact]
+    public void BoundsOnNoDisplayBelongToTheNearestDisplay()
+    {
+        var result = DisplayBoundsHelper.ConstrainBoundsToCurrentDisplay(new Rect(3300, 100, 800, 600), new Rect(3400, 100, 800, 600), Displays);
+
+        Assert.Equal((2400d, 100d, 800d, 600d), Tuple(result));
+    }
+
     [Fact]
     public void WithoutDisplaysBoundsAreInvalidAndPassThrough()
     {
@@ -61,12 +84,44 @@ public class CoreRulesTests
         Assert.Equal(corporate, PodUrlHelper.IsCorporatePod(url));
     }
 
-    [Fact]
-    public void PhoneSchemesParseToKnownProtocolsOnce()
-    {
-        var protocols = PhoneNumberProtocolExtensions.ParseSchemes(new[] { " SMS ", "fax", null, "tel", "sms", "" });
+    private readonly MemoryConfig config = new();
+    private readonly Fake<IMenuActionWindow> window = Fake<IMenuActionWindow>.Create();
+    private readonly Fake<IMenuActionWebView> webView = Fake<IMenuActionWebView>.Create();
+    private readonly Fake<IWindowFactory> windowFactory = Fake<IWindowFactory>.Create();
 
-        Assert.Equal(new[] { PhoneNumberProtocol.Sms, PhoneNumberProtocol.Tel }, protocols);
-        Assert.Equal(new[] { "sms", "tel" }, protocols.Select(p => p.GetScheme()));
+    private MenuActionService Menu(AppSettingsService settings) => new(window.Object, webView.Object, settings, new MessageBoxes(),
+        Fake<IAutoLaunchService>.Create().Object, Fake<ITroubleshootingService>.Create().Object, Fake<IMiniViewService>.Create().Object, windowFactory.Object);
+
+    /// <summary>
+    /// Reload and start load the pod URL; the daily client needs both the setting and the
+    /// corporate pod.
+    /// </summary>
+    [Fact]
+    public void PodUrlOpensConfigurationUntilSetAndAddsTheDailyPathOnlyOnTheCorporatePod()
+    {
+        var settings = config.With(SettingSource.Hkcu, "UseClient2Daily", true).Settings();
+        var menu = Menu(settings);
+
+        menu.NavigateToPodUrl();
+        settings.SetPodUrl(" ");
+        menu.NavigateToPodUrl();
+        settings.SetPodUrl("https://corporate.pod.example/");
+        menu.NavigateToPodUrl();
+        settings.SetPodUrl("https://acme.pod.example");
+        menu.NavigateToPodUrl();
+        settings.SetPodUrl("https://corporate.pod.example");
+        menu.ToggleClient2Daily();
+
+        Assert.Equal(["ShowConfigurationWindow", "ShowConfigurationWindow"], windowFactory.Calls);
+        Assert.Equal(["Navigate:https://corporate.pod.example/apps/client2/daily", "Navigate:https://acme.pod.example", "Navigate:https://corporate.pod.example"], webView.Calls);
+    }
+
+    [Fact]
+    public void WindowToggleAppliesAndPersistsItsSetting()
+    {
+        Menu(config.Settings()).ToggleAlwaysOnTop();
+
+        Assert.Equal(["set_Topmost:True"], window.Calls);
+        Assert.Equal(true, config.Values[(SettingSource.Hkcu, "AlwaysOnTop")]);
     }
 }

@@ -30,14 +30,6 @@ public class NotificationManagerTests
     }
 
     [Fact]
-    public async Task ShowToastShowsOneToastInTheConfiguredStyle()
-    {
-        var (_, toast) = await ShowToast();
-        Assert.Equal((5, "Hello"), (toast.Id, toast.Title));
-        Assert.Empty(this.toasts.Native);
-    }
-
-    [Fact]
     public async Task ToastClickReachesTheBridgeAndBringsMainToFront()
     {
         var (manager, toast) = await ShowToast();

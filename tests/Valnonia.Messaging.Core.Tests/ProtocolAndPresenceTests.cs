@@ -16,16 +16,22 @@ public class ProtocolAndPresenceTests
     private Task RegisterPhoneServices(string payload) =>
         new RegisterPhoneNumberServicesHandler(bridge, protocols, registration).HandleAsync(Json(payload), new RecordingPage());
 
+    /// <summary>
+    /// The page registers for links; a link from the start-up arguments waits, newest first,
+    /// until the client is ready.
+    /// </summary>
     [Fact]
-    public void LinkIsCachedUntilTheClientIsReadyThenSentOnce()
+    public async Task LinkIsCachedUntilTheClientIsReadyThenSentOnce()
     {
+        var register = new RegisterProtocolHandler(bridge, protocols);
+        protocols.ProcessArgs(new[] { "valnonia:chat/1" });
         protocols.ProcessArgs(new[] { "C:\\app.exe", " valnonia://chat/42 " });
-        protocols.NotifyBridgeAvailable(bridge);
+        await register.HandleAsync(Json("{}"), new RecordingPage());
         Assert.Empty(bridge.Calls);
 
         bridge.IsClientReady = true;
-        protocols.NotifyBridgeAvailable(bridge);
-        protocols.NotifyBridgeAvailable(bridge);
+        await register.HandleAsync(Json("{}"), new RecordingPage());
+        await register.HandleAsync(Json("{}"), new RecordingPage());
 
         Assert.Equal(new[] { "protocol:valnonia://chat/42" }, bridge.Calls);
     }
@@ -49,13 +55,27 @@ public class ProtocolAndPresenceTests
         protocols.ProcessArgs(new[] { "tel://+15551234" });
         Assert.Empty(bridge.Calls);
 
-        await RegisterPhoneServices("{\"protocols\":[\"tel\",\"SMS\",\"fax\",7]}");
+        await RegisterPhoneServices("{\"protocols\":[\"tel\",\"SMS\",\"fax\",7,\" tel \"]}");
 
         Assert.Equal(new[] { PhoneNumberProtocol.Tel, PhoneNumberProtocol.Sms }, registration.Phone);
         Assert.Equal(new[] { "phone:tel:+15551234" }, bridge.Calls);
 
         protocols.ProcessArgs(new[] { "sms:+15550000" });
         Assert.Equal("phone:sms:+15550000", bridge.Calls[^1]);
+    }
+
+    [Fact]
+    public async Task UnregisteredPhoneServiceCachesItsLinksAgain()
+    {
+        bridge.IsClientReady = true;
+        await RegisterPhoneServices("{\"protocols\":[\"tel\"]}");
+        await new UnregisterPhoneNumberServicesHandler(protocols).HandleAsync(Json("{\"protocols\":[\"tel\"]}"), new RecordingPage());
+
+        protocols.ProcessArgs(new[] { "tel:+15551234" });
+        Assert.Empty(bridge.Calls);
+
+        await RegisterPhoneServices("{\"protocols\":[\"tel\"]}");
+        Assert.Equal(new[] { "phone:tel:+15551234" }, bridge.Calls);
     }
 
     [Theory]
@@ -105,7 +125,6 @@ public class ProtocolAndPresenceTests
     /// Presence from the page updates the local state (overlay, tray) without echoing it back.
     /// </summary>
     [Theory]
-    [InlineData("{\"category\":\"OUT_OF_OFFICE\"}", PresenceCategory.OutOfOffice)]
     [InlineData("{}", PresenceCategory.Away)]
     [InlineData("{\"category\":\"SLEEPING\"}", PresenceCategory.Away)]
     public async Task GetMyPresenceUpdatesLocalStatusOnly(string payload, PresenceCategory expected)

@@ -33,11 +33,13 @@ public class SettingsTests
     {
         var packaged = new PackagedStore();
         packaged.Values["AlwaysOnTop"] = true;
-        var config = new MemoryConfig().With(SettingSource.Hkcu, "AlwaysOnTop", false);
+        var config = new MemoryConfig().With(SettingSource.Hkcu, "AlwaysOnTop", false).With(SettingSource.Hkcu, "PodUrl", "https://hkcu.pod.example");
 
         var settings = config.Settings(packaged);
         Assert.True(settings.AlwaysOnTop);
         Assert.Equal(SettingSource.Msix, settings.GetSettingSource("AlwaysOnTop"));
+        // A value only in HKCU, left by an unpackaged install, is never read.
+        Assert.Equal(("https://<tenant>.pod.example", SettingSource.Default), (settings.PodUrl, settings.GetSettingSource("PodUrl")));
 
         settings.MinimizeOnClose = false;
         Assert.Equal(false, packaged.Values["MinimizeOnClose"]);

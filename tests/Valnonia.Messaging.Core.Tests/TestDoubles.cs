@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using Valnonia.Messaging.Core.Application.DTOs.Notification;
@@ -227,4 +228,33 @@ internal sealed class ProtocolRegistration : IProtocolRegistrationService
     public readonly List<PhoneNumberProtocol> Phone = new();
     public void RegisterProtocols(string? executablePath) => Registered++;
     public void RegisterPhoneNumberProtocols(IEnumerable<PhoneNumberProtocol> protocols) => Phone.AddRange(protocols);
+}
+
+/// <summary>
+/// A stand-in for any other interface: records each call as "Method" or "Method:arg,arg" and
+/// answers from Answers by method name, else with the type's default (a completed task for Task).
+/// </summary>
+public class Fake<T> : DispatchProxy where T : class
+{
+    public readonly List<string> Calls = new();
+    public readonly Dictionary<string, Func<object?>> Answers = new();
+
+    public static Fake<T> Create() => (Fake<T>)(object)DispatchProxy.Create<T, Fake<T>>();
+
+    public T Object => (T)(object)this;
+
+    protected override object? Invoke(MethodInfo? method, object?[]? args)
+    {
+        var name = method!.Name;
+        Calls.Add(args is { Length: > 0 } ? $"{name}:{string.Join(",", args)}" : name);
+        if (Answers.TryGetValue(name, out var answer))
+        {
+            return answer();
+        }
+        if (method.ReturnType == typeof(Task))
+        {
+            return Task.CompletedTask;
+        }
+        return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+    }
 }

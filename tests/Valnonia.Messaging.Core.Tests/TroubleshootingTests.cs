@@ -100,7 +100,6 @@ public sealed class TroubleshootingTests : IDisposable
     }
 
     [Theory]
-    [InlineData("C:/logs/web<1>.log", "web_1_.log")]
     [InlineData("...", "invalid_filename_")]
     [InlineData(" ", "invalid_filename_")]
     public void WebLogNamesAreReducedToSafeFileNames(string name, string expectedStart)

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Valnonia.Messaging.Core.Api;
 using Valnonia.Messaging.Core.Api.Handlers;
+using Valnonia.Messaging.Core.Application.DTOs.Settings;
 using Valnonia.Messaging.Core.Interfaces;
 using Valnonia.Messaging.Core.Services;
 using Valnonia.Messaging.Enums;
@@ -34,12 +35,20 @@ public class WebMessageDispatchTests
     public async Task UnknownTypeAndMalformedMessagesAreDropped()
     {
         var handler = new RecordingHandler();
-        foreach (var message in new[] { """{"type":"nope","payload":{}}""", "not json", """{"payload":{}}""", "[]" })
+        foreach (var message in new[] { """{"type":"nope","payload":{}}""", """{"type":"RECORD"}""", "not json", """{"payload":{}}""", "[]" })
         {
             await Dispatch(handler, message);
         }
 
         Assert.Empty(handler.Payloads);
+    }
+
+    [Fact]
+    public async Task FirstHandlerRegisteredForATypeWins()
+    {
+        var (first, second) = (new RecordingHandler(), new RecordingHandler());
+        await new WebMessageDispatcher([first, second]).DispatchAsync("""{"type":"record"}""", new RecordingPage());
+        Assert.Equal((1, 0), (first.Payloads.Count, second.Payloads.Count));
     }
 
     [Fact]
@@ -77,12 +86,80 @@ public class WebMessageDispatchTests
     }
 
     [Fact]
-    public async Task UnregisterPhoneNumberServicesPassesTheParsedProtocols()
+    public async Task ClientReadyMarksTheBridgeReadyAndTracksLogin()
     {
-        var protocolHandler = new FakeProtocolHandlerService();
-        await Dispatch(new UnregisterPhoneNumberServicesHandler(protocolHandler),
-            """{"type":"unregister-phone-number-services","payload":{"protocols":["tel","fax","sms"]}}""");
-        Assert.Equal([PhoneNumberProtocol.Tel, PhoneNumberProtocol.Sms], protocolHandler.Unregistered);
+        var (bridge, web, analytics) = (new RecordingBridge(), new RecordingPage(), new AnalyticsService());
+        analytics.RegisterAnalyticsHandler(web);
+
+        await Dispatch(new ClientReadyHandler(bridge, analytics), """{"type":"client-ready"}""", web);
+
+        Assert.True(bridge.IsClientReady);
+        Assert.Contains("\"action_type\":\"Login\"", Assert.Single(web.Posted));
+    }
+
+    [Fact]
+    public async Task CloseAllWindowsResetsTheClientAndClosesAllButMain()
+    {
+        var (bridge, web, analytics) = (new RecordingBridge(), new RecordingPage(), new AnalyticsService());
+        analytics.RegisterAnalyticsHandler(web);
+        var badge = new BadgeService { CurrentCount = 3 };
+        var presence = new PresenceService(bridge, () => true) { CurrentStatus = PresenceCategory.Busy };
+        var toasts = Fake<INotificationDisplayManager>.Create();
+        var (main, floater, windows) = (Fake<IWindow>.Create(), Fake<IWindow>.Create(), Fake<IApplicationWindowProvider>.Create());
+        main.Answers["get_Tag"] = () => "main";
+        floater.Answers["get_Tag"] = () => "floater-1";
+        windows.Answers["GetAllWindows"] = () => new[] { main.Object, floater.Object };
+
+        await Dispatch(new CloseAllWindowsHandler(windows.Object, badge, presence, toasts.Object, new InlineDispatcher(), analytics),
+            """{"type":"close-all-windows"}""", web);
+
+        Assert.Equal(0, badge.CurrentCount);
+        Assert.Equal(["presence:NO_PRESENCE"], bridge.Calls);
+        Assert.Equal(["CloseAllToasts"], toasts.Calls);
+        Assert.Equal((false, true), (main.Calls.Contains("Close"), floater.Calls.Contains("Close")));
+        Assert.Contains("\"action_type\":\"Logout\"", Assert.Single(web.Posted));
+    }
+
+    [Fact]
+    public async Task CloseNotificationClosesTheToastById()
+    {
+        var toasts = Fake<INotificationDisplayManager>.Create();
+        await Dispatch(new CloseNotificationHandler(toasts.Object), """{"type":"close-notification","payload":{"notificationId":42}}""");
+        Assert.Equal(["CloseToast:42"], toasts.Calls);
+    }
+
+    [Fact]
+    public async Task ScreenSettingsGetPostsScreensPositionDisplayAndTheme()
+    {
+        var (web, settings, screens) = (new RecordingPage(), new MemoryConfig().Settings(), Fake<IScreenService>.Create());
+        settings.NotificationPosition = "BottomLeft";
+        settings.NotificationDisplay = "2";
+        screens.Answers["GetScreens"] = () => new[] { new DisplayModel { Id = "A", Index = 1 } };
+
+        await Dispatch(new GetScreenSettingsHandler(settings, screens.Object, Fake<IThemeService>.Create().Object), """{"type":"screen-settings-get"}""", web);
+
+        Assert.Equal("""{"type":"screen-settings-data","screens":[{"id":"A","name":null,"isPrimary":false,"index":1,"bounds":null,"workArea":null}],"notificationPosition":"bottomleft","notificationDisplay":"2","theme":"dark"}""",
+            Assert.Single(web.Posted));
+    }
+
+    [Fact]
+    public async Task OpenScreenSnippetPassesHideOnCapture()
+    {
+        var snippets = Fake<IScreenSnippetService>.Create();
+        await Dispatch(new ScreenSnippetHandler(snippets.Object), """{"type":"open-screen-snippet","payload":{"hideOnCapture":true}}""");
+        Assert.Equal(["DoScreenSnippetAsync:True"], snippets.Calls);
+    }
+
+    [Fact]
+    public async Task MiniViewFlagsReachTheMiniViewService()
+    {
+        var miniView = Fake<IMiniViewService>.Create();
+        var dispatcher = new WebMessageDispatcher([new SetMiniViewEnabledHandler(miniView.Object), new SetMiniViewFeatureEnabledHandler(miniView.Object)]);
+
+        await dispatcher.DispatchAsync("""{"type":"set-mini-view-feature-enabled","payload":{"isMiniViewFeatureEnabled":true}}""", new RecordingPage());
+        await dispatcher.DispatchAsync("""{"type":"set-mini-view-enabled","payload":{"isMiniViewEnabled":false}}""", new RecordingPage());
+
+        Assert.Equal(["SetMiniViewFeatureEnabled:True", "SetMiniViewEnabled:False"], miniView.Calls);
     }
 
     [Fact]
@@ -114,18 +191,6 @@ public class WebMessageDispatchTests
         public string MessageType => "boom";
 
         public Task HandleAsync(JsonElement payload, IWebMessageService webMessageService) => throw new InvalidOperationException("boom");
-    }
-
-    private sealed class FakeProtocolHandlerService : IProtocolHandlerService
-    {
-        public List<PhoneNumberProtocol> Unregistered { get; } = [];
-
-        public void UnregisterPhoneNumberServices(IEnumerable<PhoneNumberProtocol> protocols) => this.Unregistered.AddRange(protocols);
-        public void ProcessArgs(string[] args) { }
-        public void NotifyBridgeAvailable(IManaSSFBridge bridge) { }
-        public void RegisterPhoneNumberServices(IManaSSFBridge bridge, IEnumerable<PhoneNumberProtocol> protocols) { }
-        public void CacheForRetry(string uri) { }
-        public void CachePhoneNumberForRetry(string uri) { }
     }
 }
 
