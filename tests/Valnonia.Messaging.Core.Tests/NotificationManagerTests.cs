@@ -78,11 +78,10 @@ public class NotificationManagerTests
     private sealed class FakeToastManagers : ICustomToastNotificationManager, INativeToastService
     {
         public List<IToastNotificationViewModel> Custom { get; } = [];
-        public List<IToastNotificationViewModel> Native { get; } = [];
 
         void ICustomToastNotificationManager.ShowToast(IToastNotificationViewModel toast) => this.Custom.Add(toast);
 
-        void INativeToastService.ShowToast(IToastNotificationViewModel toast) => this.Native.Add(toast);
+        void INativeToastService.ShowToast(IToastNotificationViewModel toast) { }
     }
 
     private sealed class FakeCallManager : ICustomCallNotificationManager
