@@ -13,6 +13,7 @@ public class AppRulesTests
     [Theory]
     [InlineData("1. one\n- two\n  * three\n+four", "1. one\ntwo\n  three\n+four")]
     [InlineData("<SCRIPT onLoad=a() onerror=b()>JavaScript:c<iframe>", "[script [blocked_onload]=a() [blocked_onerror]=b()>[blocked_javascript]:c[blocked_iframe]")]
+    [InlineData("<IFRAME src=\"x\" width=1>", "[blocked_iframe]")]
     [InlineData("a\r\nb\rc\n", "a\nb\nc")]
     [InlineData("", "")]
     public void ToastTextKeepsNumberedListsDropsBulletsAndEscapesInjection(string input, string expected)

@@ -2,6 +2,7 @@ using System.Text.Json;
 using Valnonia.Messaging.Core.Application.DTOs.Notification;
 using Valnonia.Messaging.Core.Application.Notifications;
 using Valnonia.Messaging.Core.Interfaces;
+using Valnonia.Messaging.Services.Notification;
 
 namespace Valnonia.Messaging.Core.Tests;
 
@@ -73,6 +74,33 @@ public class NotificationManagerTests
         await Handle("""{"action":"close"}""");
         Assert.Equal(1, this.calls.Closed);
         Assert.Empty(this.calls.Shown);
+    }
+
+    /// <summary>
+    /// A call window closed by the page fades out; a call arriving meanwhile gets a new window,
+    /// and the old window's Closed must not make the manager forget the new one.
+    /// </summary>
+    [Fact]
+    public void LateClosedOfAnOldCallWindowKeepsTheNewOne()
+    {
+        var windows = new List<Fake<ICustomCallWindow>>();
+        var factory = Fake<ICustomCallWindowFactory>.Create();
+        factory.Answers["Create"] = () =>
+        {
+            windows.Add(Fake<ICustomCallWindow>.Create());
+            return windows[^1].Object;
+        };
+        var manager = new CustomCallNotificationManager(factory.Object, new InlineDispatcher(), Fake<INotificationDisplayManager>.Create().Object);
+        var (first, second, third) = (Fake<ICallNotificationViewModel>.Create().Object, Fake<ICallNotificationViewModel>.Create().Object, Fake<ICallNotificationViewModel>.Create().Object);
+
+        manager.ShowToast(first);
+        manager.CloseToast();
+        manager.ShowToast(second);
+        ((EventHandler)windows[0].Events["Closed"]).Invoke(windows[0].Object, EventArgs.Empty);
+        manager.ShowToast(third);
+
+        Assert.Equal(2, windows.Count);
+        Assert.Contains($"UpdateFromViewModel:{third}", windows[1].Calls);
     }
 
     private sealed class FakeToastManagers : ICustomToastNotificationManager, INativeToastService

@@ -233,11 +233,13 @@ internal sealed class ProtocolRegistration : IProtocolRegistrationService
 /// <summary>
 /// A stand-in for any other interface: records each call as "Method" or "Method:arg,arg" and
 /// answers from Answers by method name, else with the type's default (a completed task for Task).
+/// Handlers added to its events are kept in Events by event name.
 /// </summary>
 public class Fake<T> : DispatchProxy where T : class
 {
     public readonly List<string> Calls = new();
     public readonly Dictionary<string, Func<object?>> Answers = new();
+    public readonly Dictionary<string, Delegate> Events = new();
 
     public static Fake<T> Create() => (Fake<T>)(object)DispatchProxy.Create<T, Fake<T>>();
 
@@ -246,6 +248,10 @@ public class Fake<T> : DispatchProxy where T : class
     protected override object? Invoke(MethodInfo? method, object?[]? args)
     {
         var name = method!.Name;
+        if (name.StartsWith("add_") && args![0] is Delegate handler)
+        {
+            Events[name["add_".Length..]] = handler;
+        }
         Calls.Add(args is { Length: > 0 } ? $"{name}:{string.Join(",", args)}" : name);
         if (Answers.TryGetValue(name, out var answer))
         {

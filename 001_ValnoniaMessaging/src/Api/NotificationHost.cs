@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Text.Json;
+using Serilog;
 using Valnonia.Messaging.Core.Interfaces;
 
 namespace Valnonia.Messaging.Api;
@@ -11,6 +12,7 @@ namespace Valnonia.Messaging.Api;
 [ClassInterface(ClassInterfaceType.AutoDual)]
 public class NotificationHost
 {
+    private static readonly ILogger Logger = Log.ForContext<NotificationHost>();
     private readonly IToastNotificationsManagerService toastHandler;
     private readonly IWebMessageService webMessageService;
 
@@ -32,7 +34,8 @@ public class NotificationHost
         var element = JsonDocument.Parse(jsonPayload).RootElement;
 
         // The parsed root element and the message service are handed over so the handler can post
-        // results back to the page.
-        this.toastHandler.HandleAsync(element, this.webMessageService);
+        // results back to the page. Script cannot await the handler, so a failure is logged.
+        this.toastHandler.HandleAsync(element, this.webMessageService).ContinueWith(
+            t => Logger.Error(t.Exception, "Failed to show toast from NotificationHost."), TaskContinuationOptions.OnlyOnFaulted);
     }
 }

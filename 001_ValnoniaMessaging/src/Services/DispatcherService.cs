@@ -28,9 +28,9 @@ namespace Valnonia.Messaging.Services
 
         public Task InvokeAsync(Func<Task> action)
         {
-            // The returned Task finishes when the delegate returns its inner Task, not when that
-            // inner Task completes.
-            return _dispatcher.InvokeAsync(action).Task;
+            // Unwrapped, so the returned Task finishes when the delegate's own Task completes and
+            // carries its exceptions.
+            return _dispatcher.InvokeAsync(action).Task.Unwrap();
         }
     }
 }

@@ -218,11 +218,12 @@ public static class FlashingAnimationService
             RepeatBehavior = RepeatBehavior.Forever
         };
         // A new clock is made per call; seeking it to the shared normal clock's time keeps it in
-        // step with the other flashing elements.
+        // step with the other flashing elements. In the reversing half the shared clock's time
+        // counts back from the end of the forward half, so the new clock is sought past that half.
         var clock = (AnimationClock)animation.CreateClock(true);
-        if (LightThemeNormalBackgroundFlashClock is { CurrentTime: { } currentTime })
+        if (LightThemeNormalBackgroundFlashClock is { CurrentTime: { } currentTime, CurrentGlobalSpeed: var speed })
         {
-            clock.Controller!.Seek(currentTime, TimeSeekOrigin.BeginTime);
+            clock.Controller!.Seek(speed < 0 ? animation.Duration.TimeSpan * 2 - currentTime : currentTime, TimeSeekOrigin.BeginTime);
         }
         
         target.ApplyAnimationClock(property, clock);
@@ -246,11 +247,11 @@ public static class FlashingAnimationService
             RepeatBehavior = RepeatBehavior.Forever
         };
         var clock = (AnimationClock)animation.CreateClock(true);
-        // Same step alignment as the custom animation, using the light normal background clock as
-        // reference.
-        if (LightThemeNormalBackgroundFlashClock is { CurrentTime: { } currentTime })
+        // Same step alignment as the custom animation, reversing half included, using the light
+        // normal background clock as reference.
+        if (LightThemeNormalBackgroundFlashClock is { CurrentTime: { } currentTime, CurrentGlobalSpeed: var speed })
         {
-            clock.Controller!.Seek(currentTime, TimeSeekOrigin.BeginTime);
+            clock.Controller!.Seek(speed < 0 ? animation.Duration.TimeSpan * 2 - currentTime : currentTime, TimeSeekOrigin.BeginTime);
         }
         
         target.ApplyAnimationClock(property, clock);

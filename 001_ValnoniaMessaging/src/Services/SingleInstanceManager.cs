@@ -88,8 +88,9 @@ public sealed class SingleInstanceManager : IDisposable
                 // This runs on a thread-pool thread, so onActivate is called off the UI thread.
                 while (!disposed)
                 {
-                    // Wait until another instance signals
-                    if (activationEvent.WaitOne())
+                    // Wait until another instance signals; the wake-up from Dispose is not an
+                    // activation.
+                    if (activationEvent.WaitOne() && !disposed)
                     {
                         try
                         {

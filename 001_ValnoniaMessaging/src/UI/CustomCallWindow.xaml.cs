@@ -330,10 +330,11 @@ public partial class CustomCallWindow : Window, ICustomCallWindow
 
         #region Avatar Handling
         var iconUrl = callViewData.Icon;
-        // A URL ending in the default avatar path is treated as no picture so initials are shown
-        // instead of a generic image.
+        // A URL ending in the default avatar path, or one that is not absolute, is treated as no
+        // picture so initials are shown instead of a generic image or the previous caller's.
         var hasRealIcon = !string.IsNullOrEmpty(iconUrl) &&
-                          !iconUrl.EndsWith("/avatars/static/150/default.png", StringComparison.OrdinalIgnoreCase);
+                          !iconUrl.EndsWith("/avatars/static/150/default.png", StringComparison.OrdinalIgnoreCase) &&
+                          Uri.TryCreate(iconUrl, UriKind.Absolute, out _);
 
         // A federated caller with no name gets the generic person glyph, since there is nothing to
         // take initials from.
@@ -488,19 +489,22 @@ public partial class CustomCallWindow : Window, ICustomCallWindow
     private void AcceptButton_Click(object sender, RoutedEventArgs e)
     {
         // The callback comes from the view model and is not null-checked; each button reports its
-        // own action string before closing.
+        // own action string before closing, and no button reports once the window is closing.
+        if (isClosing) return;
         sendCallNotificationCallback.Invoke("notification-accept");
         Close();
     }
 
     private void DeclineButton_Click(object sender, RoutedEventArgs e)
     {
+        if (isClosing) return;
         sendCallNotificationCallback.Invoke("notification-reject");
         Close();
     }
 
     private void Toast_Click(object sender, RoutedEventArgs e)
     {
+        if (isClosing) return;
         sendCallNotificationCallback.Invoke("notification-clicked");
         Close();
     }

@@ -35,11 +35,15 @@ namespace Valnonia.Messaging.Services.Notification {
                     Logger.Information("Creating and showing new call window for ID: {CallId}", viewModel.Id);
                     // The reference is set before Show so a call arriving during Show reuses this
                     // window.
-                    this.activeCallWindow = this.windowFactory.Create(viewModel, this.displayManager);
+                    var callWindow = this.windowFactory.Create(viewModel, this.displayManager);
+                    this.activeCallWindow = callWindow;
 
-                    // Subscribe to Closed event to nullify the active reference
+                    // Subscribe to Closed event to nullify the active reference, unless a newer
+                    // call window has replaced it while this one faded out
                     this.activeCallWindow.Closed += (s, e) => {
-                        this.activeCallWindow = null;
+                        if(this.activeCallWindow == callWindow) {
+                            this.activeCallWindow = null;
+                        }
                     };
 
                     this.displayManager.Show(this.activeCallWindow);

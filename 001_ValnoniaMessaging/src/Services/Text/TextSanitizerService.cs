@@ -16,7 +16,8 @@ namespace Valnonia.Messaging.Services.Text
             { "javascript:", "[blocked_javascript]:" },
             { "onload=", "[blocked_onload]=" },
             { "onerror=", "[blocked_onerror]=" },
-            { "<iframe>", "[blocked_iframe]" }
+            // The whole opening tag, attributes included; a bare "<iframe>" is replaced the same way.
+            { @"<iframe\b[^>]*>", "[blocked_iframe]" }
         };
 
         // Regular expressions for matching different types of list prefixes at the start of a line.
