@@ -51,6 +51,18 @@ public class PageServicesTests
         Assert.Equal("activity:200", bridge.Calls[^1]);
     }
 
+    [Fact]
+    public async Task ActivityStillReachesThePageWhenTheBridgeFails()
+    {
+        var failing = Fake<IManaSSFBridge>.Create();
+        failing.Answers["SendActivity"] = () => Task.FromException(new InvalidOperationException("bridge gone"));
+        var activity = new UserActivityService(failing.Object, new IdleClock { IdleMs = 500 }, new ManualTimerFactory(), new InlineDispatcher(), page);
+
+        await new SetUserActivityThresholdHandler(activity).HandleAsync(Json("{\"idleThreshold\":60000}"), page);
+
+        Assert.Equal("{\"type\":\"activity-detection\",\"idleTimeInMs\":500}", Assert.Single(page.Posted));
+    }
+
     [Theory]
     [InlineData("{\"idleThreshold\":0}")]
     [InlineData("{}")]

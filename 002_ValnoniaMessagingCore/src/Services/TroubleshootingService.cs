@@ -131,6 +131,7 @@ public class TroubleshootingService : ITroubleshootingService
 
         if (!string.IsNullOrEmpty(filePath))
         {
+            string? tempLogDirectory = null;
             try
             {
                 // 1. Clear old web logs and start new collection
@@ -162,7 +163,7 @@ public class TroubleshootingService : ITroubleshootingService
                 }
 
                 // 2. Create temporary directory to aggregate logs
-                var tempLogDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"SDA_Logs_{Guid.NewGuid()}");
+                tempLogDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"SDA_Logs_{Guid.NewGuid()}");
                 this.fileSystemService.CreateDirectory(tempLogDirectory);
 
                 // 3. Copy native logs if they exist
@@ -206,8 +207,8 @@ public class TroubleshootingService : ITroubleshootingService
                         Resources.Strings.Troubleshooting_DownloadLogs_Title,
                         MessageBoxButton.Ok,
                         MessageBoxIcon.Information);
-                    // This removal and the one after zipping only run on success paths; an
-                    // exception before them leaves the temp folder behind.
+                    // An exception before this removal or the one after zipping removes the temp
+                    // folder in the catch below.
                     this.fileSystemService.DeleteDirectory(tempLogDirectory, true);
                     return;
                 }
@@ -232,6 +233,18 @@ public class TroubleshootingService : ITroubleshootingService
                     Resources.Strings.Common_Error_Title,
                     MessageBoxButton.Ok,
                     MessageBoxIcon.Error);
+
+                try
+                {
+                    if (tempLogDirectory != null && this.fileSystemService.DirectoryExists(tempLogDirectory))
+                    {
+                        this.fileSystemService.DeleteDirectory(tempLogDirectory, true);
+                    }
+                }
+                catch (Exception cleanupEx)
+                {
+                    Logger.Warning(cleanupEx, "Failed to remove temporary log folder {TempLogDirectory}.", tempLogDirectory);
+                }
             }
         }
     }

@@ -80,10 +80,15 @@ public class UserActivityService : IUserActivityService, IDisposable
 
         Logger.Information("UserActivityService started with an idle threshold of {IdleThreshold} ms.", this.idleThresholdMs);
 
-        // Immediately check activity when monitoring starts
+        // Immediately check activity when monitoring starts. The new timers start from the active
+        // state, so an idle user gets fast polling and the main timer only runs while active.
+        this.isInactive = false;
         this.CheckActivity();
 
-        this.mainTimer.Start();
+        if (!this.isInactive)
+        {
+            this.mainTimer.Start();
+        }
     }
 
     /// <summary>
@@ -152,7 +157,16 @@ public class UserActivityService : IUserActivityService, IDisposable
     /// <param name="idleTimeInMs">The user's idle time in milliseconds.</param>
     private async void SendActivityMessage(uint idleTimeInMs)
     {
-        await this.manaSSFBridge.SendActivity(idleTimeInMs);
+        // Nothing awaits this method, so a failed send is logged here instead of reaching the
+        // dispatcher.
+        try
+        {
+            await this.manaSSFBridge.SendActivity(idleTimeInMs);
+        }
+        catch (Exception ex)
+        {
+            Logger.Warning(ex, "Failed to send activity to the bridge.");
+        }
 
         // Also send activity to the main window via WebMessageService
         if (this.webMessageService != null)

@@ -51,8 +51,8 @@ public class GetScreenSettingsHandler : IApiHandler
         };
 
         // The serialized text is reparsed because PostMessage takes a JsonElement rather than an
-        // object.
-        var jsonDoc = JsonDocument.Parse(JsonSerializer.Serialize(message, options));
+        // object; PostMessage serializes it at once, so the document is disposed on return.
+        using var jsonDoc = JsonDocument.Parse(JsonSerializer.Serialize(message, options));
         webMessageService.PostMessage(jsonDoc.RootElement);
         return Task.CompletedTask;
     }
