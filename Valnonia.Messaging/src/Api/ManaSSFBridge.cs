@@ -77,7 +77,7 @@ public class ManaSSFBridge : IManaSSFBridge, IClientReadyState, IClientReadyRece
         this.notificationDisplayManager.ScreenSettingsChanged += (s, e) => this.SendScreenSettings();
     }
 
-    private Microsoft.Web.WebView2.Wpf.WebView2? WebView2 => webView2Service?.CoreWebView2;
+    private Microsoft.Web.WebView2.Wpf.WebView2? WebView2 => webView2Service?.WebView;
 
     public void StartActivity(int threshold)
     {

@@ -19,20 +19,20 @@ public class WebMessageService : IWebMessageService
     public void PostMessage(object message)
     {
         // If the WebView2 core is not initialized, the message is silently dropped.
-        if (this.webView2Service.CoreWebView2?.CoreWebView2 is not null)
+        if (this.webView2Service.WebView?.CoreWebView2 is not null)
         {
             // The message is serialized to JSON and posted as a string, so the page receives text
             // and must parse it itself.
             var json = JsonSerializer.Serialize(message);
-            this.webView2Service.CoreWebView2.CoreWebView2.PostWebMessageAsString(json);
+            this.webView2Service.WebView.CoreWebView2.PostWebMessageAsString(json);
         }
     }
     public async Task ExecuteScriptAsync(string script)
     {
         // If the core is not initialized, this completes without running the script.
-        if (this.webView2Service.CoreWebView2?.CoreWebView2 is not null)
+        if (this.webView2Service.WebView?.CoreWebView2 is not null)
         {
-            await this.webView2Service.CoreWebView2.CoreWebView2.ExecuteScriptAsync(script);
+            await this.webView2Service.WebView.CoreWebView2.ExecuteScriptAsync(script);
         }
     }
 }

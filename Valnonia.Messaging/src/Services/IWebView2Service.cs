@@ -6,9 +6,9 @@ namespace Valnonia.Messaging.Services;
 public interface IWebView2Service
 {
     /// <summary>
-    /// This is the WPF control; its own CoreWebView2 stays null until initialization finishes.
+    /// The WPF control; its CoreWebView2 stays null until initialization finishes.
     /// </summary>
-    WebView2? CoreWebView2 { get; }
+    WebView2? WebView { get; }
 
     void SetWebView(WebView2 webView);
 

@@ -19,11 +19,11 @@ public class WebView2Service : IWebView2Service
         this.environment = environment;
     }
 
-    public WebView2? CoreWebView2 { get; private set; }
+    public WebView2? WebView { get; private set; }
 
     public void SetWebView(WebView2 webView)
     {
-        this.CoreWebView2 = webView;
+        this.WebView = webView;
     }
 
     /// <summary>
@@ -31,12 +31,12 @@ public class WebView2Service : IWebView2Service
     /// </summary>
     public async Task InitializeAsync()
     {
-        if (this.CoreWebView2 is null)
+        if (this.WebView is null)
         {
             throw new InvalidOperationException("SetWebView must be called before InitializeAsync.");
         }
 
-        await this.CoreWebView2.EnsureCoreWebView2Async(this.environment);
+        await this.WebView.EnsureCoreWebView2Async(this.environment);
         Logger.Information("WebView2 initialized.");
     }
 }
