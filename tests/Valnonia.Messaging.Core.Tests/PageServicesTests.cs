@@ -22,7 +22,7 @@ public class PageServicesTests
     private sealed class IdleClock : IUserIdleDetector
     {
         public uint IdleMs;
-        public uint GetLastInputTime() => IdleMs;
+        public uint GetIdleTimeMs() => IdleMs;
     }
 
     [Fact]

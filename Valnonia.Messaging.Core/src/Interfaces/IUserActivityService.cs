@@ -12,6 +12,6 @@ namespace Valnonia.Messaging.Core.Interfaces
 
     public interface IUserIdleDetector
     {
-        uint GetLastInputTime();
+        uint GetIdleTimeMs();
     }
 }

@@ -116,8 +116,7 @@ public class UserActivityService : IUserActivityService, IDisposable
         // Ensure the check runs on the UI thread
         this.dispatcherService.Invoke(() =>
         {
-            // The detector's value is compared as idle time in milliseconds, not as a timestamp.
-            var idleTimeInMs = this.idleDetector.GetLastInputTime();
+            var idleTimeInMs = this.idleDetector.GetIdleTimeMs();
 
             // Check if the user is active
             if (idleTimeInMs < this.idleThresholdMs)

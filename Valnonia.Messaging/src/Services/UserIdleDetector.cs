@@ -21,10 +21,10 @@ public class UserIdleDetector : IUserIdleDetector
     private static extern bool GetLastInputInfo(ref LASTINPUTINFO info);
 
     /// <summary>
-    /// Returns the idle time in milliseconds (not the input timestamp), which is how the activity
-    /// service compares it with its threshold; 0 when it cannot be read.
+    /// Returns the idle time in milliseconds, which the activity service compares with its
+    /// threshold; 0 when it cannot be read.
     /// </summary>
-    public uint GetLastInputTime()
+    public uint GetIdleTimeMs()
     {
         var info = new LASTINPUTINFO { cbSize = (uint)Marshal.SizeOf<LASTINPUTINFO>() };
         if (!GetLastInputInfo(ref info)) return 0;
