@@ -30,8 +30,8 @@ public class ScreenService : IScreenService
         if (Application.Current?.MainWindow == null)
             return new Core.Application.DTOs.Common.Rect(0, 0, SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight);
 
-        var winForm = DpiHelper.GetWorkArea(Application.Current.MainWindow);
-        return new Core.Application.DTOs.Common.Rect(winForm.X, winForm.Y, winForm.Width, winForm.Height);
+        var workArea = DpiHelper.GetWorkArea(Application.Current.MainWindow);
+        return new Core.Application.DTOs.Common.Rect(workArea.X, workArea.Y, workArea.Width, workArea.Height);
     }
 
     public Core.Application.DTOs.Common.Rect GetWorkArea(IWindow window)
@@ -134,10 +134,9 @@ public class ScreenService : IScreenService
     /// </summary>
     private Point GetDpiScale(System.Windows.Forms.Screen screen)
     {
-        var rawScale = DpiHelper.GetDpiScaleFactor(
+        return DpiHelper.GetDpiScaleFactor(
             DpiHelper.MonitorFromPoint(
                 new DpiHelper.POINT { x = screen.Bounds.X, y = screen.Bounds.Y },
                 DpiHelper.MONITOR_DEFAULTTONEAREST));
-        return new Point(rawScale.X, rawScale.Y);
     }
 }

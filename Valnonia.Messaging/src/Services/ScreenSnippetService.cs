@@ -67,7 +67,6 @@ public class ScreenSnippetService : Core.Interfaces.IScreenSnippetService
             // be null.
             var owner = allWindows.SingleOrDefault(w => w.IsActive);
             owner ??= allWindows.FirstOrDefault(w => w.Tag?.ToString() == "main");
-            var ownerWindow = owner; // Can be null if main window is not visible
 
             var hiddenWindows = new List<IWindow>();
             if (hideApp)
@@ -127,14 +126,14 @@ public class ScreenSnippetService : Core.Interfaces.IScreenSnippetService
                     }
 
                     // Bring the owner window to the foreground and activate it.
-                    if (ownerWindow != null)
+                    if (owner != null)
                     {
                         // Restore the owner window if it was minimized.
-                        if (ownerWindow.WindowState == WindowState.Minimized)
-                            ownerWindow.WindowState = (ownerWindow as Core.Interfaces.IMenuActionWindow)?.LastWindowState ?? WindowState.Normal;
+                        if (owner.WindowState == WindowState.Minimized)
+                            owner.WindowState = (owner as Core.Interfaces.IMenuActionWindow)?.LastWindowState ?? WindowState.Normal;
 
-                        ownerWindow.Visibility = Visibility.Visible;
-                        ownerWindow.Activate();
+                        owner.Visibility = Visibility.Visible;
+                        owner.Activate();
                     }
 
                     // Delay showing annotation window to ensure main window is fully activated
@@ -143,7 +142,7 @@ public class ScreenSnippetService : Core.Interfaces.IScreenSnippetService
 
                     // The owner is set only when it is a WPF Window. Otherwise the dialog has no
                     // owner.
-                    annotationWindow.Owner = ownerWindow is System.Windows.Window ownerAsWindow ? ownerAsWindow : null;
+                    annotationWindow.Owner = owner as System.Windows.Window;
 
                     // ShowDialog is synchronous but blocks this async method until the dialog closes.
                     if (annotationWindow.ShowDialog() == true)

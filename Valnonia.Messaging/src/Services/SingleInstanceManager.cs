@@ -31,10 +31,9 @@ public sealed class SingleInstanceManager : IDisposable
 
         try
         {
-            var createdNew = false;
             // The constructing thread owns the mutex on creation. A createdNew of false means
             // another instance already holds the name.
-            mutex = new Mutex(initiallyOwned: true, name: mutexName, out createdNew);
+            mutex = new Mutex(initiallyOwned: true, name: mutexName, out var createdNew);
             IsPrimaryInstance = createdNew;
             if (IsPrimaryInstance)
             {

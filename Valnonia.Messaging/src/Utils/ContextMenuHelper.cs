@@ -366,10 +366,9 @@ public static class ContextMenuHelper
                 {
                     Header = suggestion.Label.Replace("&", "_") // Replace accelerator ampersands
                 };
-                var currentItem = suggestion;
                 item.Click += (s, args) =>
                 {
-                    e.SelectedCommandId = currentItem.CommandId;
+                    e.SelectedCommandId = suggestion.CommandId;
                 };
                 contextMenu.Items.Add(item);
             }
