@@ -55,7 +55,7 @@ public partial class CustomCallWindow : Window, ICustomCallWindow
     private readonly INotificationDisplayManager notificationDisplayManager;
     private INotificationTopmostService? notificationTopmostService;
 
-    private const int DefaultCallNotificationDisplayTimeMs = 30000;
+    private const int MinCallNotificationDisplayTimeMs = 30000;
     private nint nativeHandle;
     private bool sticky = false;
     private bool isClosing = false; // Re-entrancy guard for async close animation
@@ -133,10 +133,10 @@ public partial class CustomCallWindow : Window, ICustomCallWindow
             // A missing DisplayTime counts as 0, so it is raised to the 30000 ms floor like any
             // shorter request; e.g. 5000 yields 30000, 45000 stays 45000.
             var time = callViewData.DisplayTime ?? 0;
-            if (time < DefaultCallNotificationDisplayTimeMs)
+            if (time < MinCallNotificationDisplayTimeMs)
             {
-                Log.Information("Enforcing minimum display time of {MinTime}ms for call {CallId} (requested: {ReqTime}ms)", DefaultCallNotificationDisplayTimeMs, ToastId, time);
-                return DefaultCallNotificationDisplayTimeMs;
+                Log.Information("Enforcing minimum display time of {MinTime}ms for call {CallId} (requested: {ReqTime}ms)", MinCallNotificationDisplayTimeMs, ToastId, time);
+                return MinCallNotificationDisplayTimeMs;
             }
             return time;
         }

@@ -26,8 +26,8 @@ public class ScreenSnippetHandler : IApiHandler
 
         // Only a JSON true enables hiding; a missing property, false, or a string such as "true"
         // counts as false.
-        var hideOnCapture = payload.TryGetProperty("hideOnCapture", out var hoc)
-                            && hoc.ValueKind == JsonValueKind.True;
+        var hideOnCapture = payload.TryGetProperty("hideOnCapture", out var hideOnCaptureElement)
+                            && hideOnCaptureElement.ValueKind == JsonValueKind.True;
 
         return this.screenSnippetService.DoScreenSnippetAsync(hideOnCapture);
     }
