@@ -87,7 +87,7 @@ public class StartupOrchestrator : IStartupOrchestrator
 
     private bool HandleFirstRunConfiguration()
         {
-        Logger.Information("macOS TRACE: HandleFirstRunConfiguration called. No configuration found.");
+        Logger.Information("HandleFirstRunConfiguration called. No configuration found.");
         // Nothing is saved unless the dialog returns true. A null or false result shuts the app
         // down.
         var (result, podUrl) = windowFactory.ShowConfigurationWindow(appSettingsService.PodUrl);

@@ -46,7 +46,7 @@ namespace Valnonia.Messaging.Services.InjectionServices {
             services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IAppServiceRegistry, AppServiceRegistry>();
             services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IProtocolHandlerService, Valnonia.Messaging.Core.Services.ProtocolHandlerService>();
 
-            // --- 1. Domain & SSF Services ---
+            // --- Domain & SSF Services ---
             services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IManaSSFBridge, Valnonia.Messaging.Api.ManaSSFBridge>();
             // Both interfaces forward to the single IManaSSFBridge instance; registering the
             // bridge type for each would create separate bridges with separate ready state.
@@ -107,7 +107,7 @@ namespace Valnonia.Messaging.Services.InjectionServices {
                 sp.GetRequiredService<Valnonia.Messaging.Core.Interfaces.IWebMessageService>()));
             services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IUserActivityService>(sp => sp.GetRequiredService<Valnonia.Messaging.Core.Services.UserActivityService>());
 
-            // MiniView decouple
+            // MiniView
             services.AddSingleton<Valnonia.Messaging.Core.Interfaces.IMiniViewService>(sp => new MiniViewService(
                 sp.GetRequiredService<MainWindow>(),
                 sp.GetRequiredService<Valnonia.Messaging.Core.Interfaces.IManaSSFBridge>()));
